@@ -66,7 +66,7 @@ namespace ParserNet
             Root = Parent == null ? null : Parent.Root;
         }
 
-        protected internal void ToString(int indentLevel, TextWriter writer)
+        public void ToString(int indentLevel, TextWriter writer)
         {
             if (Parent != null)
             {
