@@ -31,12 +31,6 @@ namespace ParserNet
                 return;
             }
             item.SetParent(_owner);
-            // The node previously at this index is detached, even though on insert it only shifts
-            // one place and stays in the list.
-            if (index < Count)
-            {
-                this[index].SetParent(null);
-            }
             base.InsertItem(index, item);
         }
 

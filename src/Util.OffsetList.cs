@@ -90,9 +90,8 @@ namespace ParserNet
         {
             get
             {
-                // Count is based on the capacity of the backing list, not on _count, so Last reads
-                // at the end of that storage.
-                return _baseIndex + _list.Count;
+                // The absolute index past the last item held, so Last reads the last item.
+                return _baseIndex + _count;
             }
         }
     }
