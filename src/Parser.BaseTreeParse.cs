@@ -97,6 +97,9 @@ namespace ParserNet
 
         protected override void OnSymbolEnd()
         {
+            // Popped for every symbol, so the stack holds the open ancestors, as at its start.
+            IncludeSymbolMode mode = _modeStack.Pop();
+            _skip = IsSkipped(mode);
             if (!_skip)
             {
                 if (_parseCurNode != _parseRoot)
@@ -106,9 +109,6 @@ namespace ParserNet
                     int childrenCount = GetChildCount(_parseCurNode);
                     var brotherNode = GetParent(_parseCurNode);
                     CloseNode(_parseCurNode, _parseTextPosition);
-                    // Pops in step with the push in OnSymbolStart, but only for symbols that were
-                    // not skipped.
-                    IncludeSymbolMode mode = _modeStack.Pop();
                     // SelfMoreOneChild drops a node with no children and replaces a node with one
                     // child by that child. Nodes with two or more children are kept.
                     if (mode == IncludeSymbolMode.SelfMoreOneChild)
@@ -136,12 +136,8 @@ namespace ParserNet
         {
             // determine if we need to create a new node
             IncludeSymbolMode mode = GetIncludeMode(_parseSymbolId);
+            _skip = IsSkipped(mode);
             _modeStack.Push(mode);
-            // A symbol is skipped if it is Descendant-only, or if any open ancestor has mode None
-            // or Self, so content below those ancestors gets no nodes.
-            _skip = mode == IncludeSymbolMode.Descendant ||
-                _modeStack.Contains(IncludeSymbolMode.None) ||
-                _modeStack.Contains(IncludeSymbolMode.Self);
             if (!_skip)
             {
                 //append a new node to the tree
@@ -149,6 +145,18 @@ namespace ParserNet
                 AppendChild(_parseCurNode, childNode);
                 _parseCurNode = childNode;
             }
+        }
+
+        /// <summary>
+        /// A symbol gets no node if it is Descendant or None, or if an open ancestor on the mode
+        /// stack is None or Self, so content below those ancestors gets no nodes; a Self symbol
+        /// keeps its own.
+        /// </summary>
+        protected bool IsSkipped(IncludeSymbolMode mode)
+        {
+            return mode == IncludeSymbolMode.Descendant || mode == IncludeSymbolMode.None ||
+                _modeStack.Contains(IncludeSymbolMode.None) ||
+                _modeStack.Contains(IncludeSymbolMode.Self);
         }
 
         protected void Close()

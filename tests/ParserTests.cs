@@ -16,22 +16,25 @@ namespace ParserNet.Tests
 
         public override Automa Automa => _automa;
 
-        /// <summary>
-        /// Parses the text over characters, or with the tokenizer given, and keeps the tree.
-        /// </summary>
-        public bool Parse(string text, ITokenizer? tokenizer = null)
-        {
-            tokenizer ??= new CharTokenizer();
-            tokenizer.OpenText(new StringReader(text));
-            ParseText = text;
-            return Parse(tokenizer);
-        }
-
         public string Tree()
         {
             StringWriter writer = new StringWriter();
             DeriveRoot.ToString(0, writer);
             return writer.ToString();
+        }
+    }
+
+    public static class ParserExtension
+    {
+        /// <summary>
+        /// Parses the text over characters, or with the tokenizer given.
+        /// </summary>
+        public static bool Parse(this Parser parser, string text, ITokenizer? tokenizer = null)
+        {
+            tokenizer ??= new CharTokenizer();
+            tokenizer.OpenText(new StringReader(text));
+            parser.ParseText = text;
+            return parser.Parse(tokenizer);
         }
     }
 
@@ -137,11 +140,8 @@ namespace ParserNet.Tests
         public void XmlParserGivesElementsWithAttributes()
         {
             var parser = new CalcXmlParser(Parser.LoadAutoma(TestAutomata.Calc(false)));
-            var tokenizer = new CharTokenizer();
-            tokenizer.OpenText(new StringReader("12+3*(4-5)"));
-            parser.ParseText = "12+3*(4-5)";
 
-            Assert.True(parser.Parse(tokenizer));
+            Assert.True(parser.Parse("12+3*(4-5)"));
             XElement root = parser.ParseRoot;
             Assert.Equal(-1, root.Symbol());
             Assert.Equal("expr term factor number term factor number factor expr term factor number term factor number",
@@ -179,10 +179,8 @@ namespace ParserNet.Tests
         public void HooksMatchEveryStartWithAnEndInnermostFirst()
         {
             var parser = new HookRecorder(Parser.LoadAutoma(TestAutomata.Calc(false)));
-            var tokenizer = new CharTokenizer();
-            tokenizer.OpenText(new StringReader("12+3*(4-5)"));
 
-            Assert.True(parser.Parse(tokenizer));
+            Assert.True(parser.Parse("12+3*(4-5)"));
             var open = new Stack<(bool Start, int Symbol, int Alternative, int Position)>();
             var spans = new List<(int Symbol, int Alternative, int Start, int End)>();
             foreach (var hook in parser.Hooks)
