@@ -71,6 +71,11 @@ namespace ParserNet.Tests
 
             """;
 
+        /// <summary>
+        /// The same tree, over lexic tokens, for "12 + 3*(4 - 5)".
+        /// </summary>
+        public static readonly string LexicCalcTree = CalcTree.Replace("+", " + ").Replace("4-5", "4 - 5").ReplaceLineEndings("\r\n");
+
         private static CalcTreeParser CharCalc() => new CalcTreeParser(Parser.LoadAutoma(TestAutomata.Calc(false)));
 
         [Fact]
@@ -113,7 +118,7 @@ namespace ParserNet.Tests
             var lexic = new LexicParser(LexicAutoma.LoadLex(TestAutomata.CalcLexic()));
 
             Assert.True(parser.Parse("12 + 3*(4 - 5)", lexic));
-            Assert.Equal(CalcTree.Replace("+", " + ").Replace("4-5", "4 - 5").ReplaceLineEndings("\r\n"), parser.Tree());
+            Assert.Equal(LexicCalcTree, parser.Tree());
         }
 
         [Theory]
