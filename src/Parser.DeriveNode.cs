@@ -61,9 +61,13 @@ namespace ParserNet
         protected internal void SetParent(DeriveNode parent)
         {
             Parent = parent;
-            // Root is copied from the parent at the moment of attachment. A subtree attached later
-            // does not pass the new root down to its descendants.
+            // Root is copied from the parent at the moment of attachment and passed down to the
+            // node's descendants, so a subtree built first follows it too.
             Root = Parent == null ? null : Parent.Root;
+            foreach (DeriveNode child in Children)
+            {
+                child.SetParent(this);
+            }
         }
 
         public void ToString(int indentLevel, TextWriter writer)

@@ -209,7 +209,11 @@ namespace ParserNet
             {
                 return "#EXIT";
             }
-            // Ids from 2 to 9 give a negative index into TokenNameList.
+            if (tokenId < TOKEN_BASE_INDEX)
+            {
+                // Ids below the terminals, such as -1 for unrecognized text, are named by number.
+                return "#" + tokenId.ToString();
+            }
             return tokenId.ToString() + " - " + _automa.TokenNameList[tokenId - TOKEN_BASE_INDEX];
         }
     }

@@ -119,9 +119,9 @@ namespace ParserNet
         /// <returns>the count of the result list elements.</returns>
         public int SplitRecursive(List<SymbolPath> list, bool appendList)
         {
-            int nc = list.Count;
-
             if (!appendList) list.Clear();
+
+            int nc = list.Count;
 
             list.AddRange(SplitRecursive());
             return list.Count - nc;

@@ -30,6 +30,11 @@ namespace ParserNet.Tests
             Assert.Same(root, a.Parent);
             Assert.Same(root, a.Root);
             Assert.Equal("number = 12", a.ToString());
+            var subtree = new DeriveNode();
+            subtree.Children.Add(new DeriveNode());
+            root.Children.Add(subtree);
+            Assert.Same(root, subtree.Children[0].Root);
+            root.Children.Remove(subtree);
 
             root.Children[1] = c;
             Assert.Null(a.Parent);

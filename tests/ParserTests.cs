@@ -96,6 +96,11 @@ namespace ParserNet.Tests
             Assert.True(parser.Parse("((1))"));
             Assert.Equal(new[] { "((1))", "(1)", "1" },
                 parser.Tree().Split("\r\n").Where(line => line.Trim().StartsWith("expr")).Select(line => line.Split('"')[1]));
+
+            // A path is cut before its recursive element, one section a level, into a list that is
+            // cleared first.
+            var path = new SymbolPath(new[] { new SymbolPathElement(), new SymbolPathElement { Recursive = true } });
+            Assert.Equal(2, path.SplitRecursive(new List<SymbolPath> { path }, false));
         }
 
         [Theory]
