@@ -198,14 +198,14 @@ namespace ParserNet
             {
                 if (_states[n].State != NULL_STATE_LIST_ID)
                 {
-                    var transaction = GetTransition(n, 0);
+                    var transition = GetTransition(n, 0);
                     writer.Write("[State ");
                     writer.Write(n);
                     writer.Write("]");
-                    if (transaction.PopSymbolId != -1)
+                    if (transition.PopSymbolId != -1)
                     {
                         writer.Write("(POP ");
-                        writer.Write(_symbols[transaction.PopSymbolId]);
+                        writer.Write(_symbols[transition.PopSymbolId]);
                         writer.Write(")");
                     }
                     writer.WriteLine("");
@@ -213,17 +213,17 @@ namespace ParserNet
                     // Token ids are limited to 0x100, the width of each state's NextState table.
                     for (int i = 0; i < 0x100; i++)
                     {
-                        transaction = GetTransition(n, i);
-                        if (transaction.IsValid)
+                        transition = GetTransition(n, i);
+                        if (transition.IsValid)
                         {
                             string token = tokenizer.GetTokenName(i);
                             writer.Write(token);
                             writer.Write(" = ");
-                            writer.Write(transaction.NextState);
-                            for (int t = 0; t < transaction.PathCount; t++)
+                            writer.Write(transition.NextState);
+                            for (int t = 0; t < transition.PathCount; t++)
                             {
                                 writer.Write(" |---| ");
-                                SymbolPath path = transaction.GetPath(t);
+                                SymbolPath path = transition.GetPath(t);
                                 writer.Write(path.ToString(_symbols));
                             }
                             writer.WriteLine("");

@@ -107,7 +107,7 @@ namespace ParserNet
                     // The child count and parent are captured before the node is closed and
                     // possibly removed.
                     int childrenCount = GetChildCount(_parseCurNode);
-                    var brotherNode = GetParent(_parseCurNode);
+                    var parentNode = GetParent(_parseCurNode);
                     CloseNode(_parseCurNode, _parseTextPosition);
                     // SelfMoreOneChild drops a node with no children and replaces a node with one
                     // child by that child. Nodes with two or more children are kept.
@@ -117,17 +117,17 @@ namespace ParserNet
                         {
                             if (childrenCount == 0)
                             {
-                                RemoveChild(brotherNode, _parseCurNode);
+                                RemoveChild(parentNode, _parseCurNode);
                             }
                             else
                             {
                                 var firstChild = GetChild(_parseCurNode, 0);
-                                RemoveChild(brotherNode, _parseCurNode);
-                                AppendChild(brotherNode, firstChild);
+                                RemoveChild(parentNode, _parseCurNode);
+                                AppendChild(parentNode, firstChild);
                             }
                         }
                     }
-                    _parseCurNode = brotherNode;
+                    _parseCurNode = parentNode;
                 }
             }
         }

@@ -33,9 +33,9 @@ namespace ParserNet
             _identifier = Automa.NULL_STATE_LIST_ID;
         }
 
-        public ListCollectionItem(T[] biffer, int offset, int count, int identifier)
+        public ListCollectionItem(T[] buffer, int offset, int count, int identifier)
         {
-            _buffer = biffer;
+            _buffer = buffer;
             _offset = offset;
             _count = count;
             _identifier = identifier;

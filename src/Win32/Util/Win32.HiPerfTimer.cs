@@ -42,12 +42,12 @@ namespace Win32.Util
         { 
             get 
             { 
-                long _time;
-                if (!QueryPerformanceCounter(out _time)) 
+                long time;
+                if (!QueryPerformanceCounter(out time)) 
                 {
                     throw new Win32Exception();
                 }
-                return _time; 
+                return time; 
             } 
         } 
  
