@@ -196,13 +196,13 @@ namespace ParserNet
         {
             for (int n = 0; n < _states.Length; n++)
             {
-                if (_states[n].State != NULL_STATE_LIST_ID)
+                if (_states[n].State != NULL_STATE_INDEX)
                 {
                     var transition = GetTransition(n, 0);
                     writer.Write("[State ");
                     writer.Write(n);
                     writer.Write("]");
-                    if (transition.PopSymbolId != -1)
+                    if (transition.PopSymbolId != NULL_SYMBOL_ID)
                     {
                         writer.Write("(POP ");
                         writer.Write(_symbols[transition.PopSymbolId]);

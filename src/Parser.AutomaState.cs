@@ -20,9 +20,8 @@ namespace ParserNet
         public AutomaTransitionInfo()
         {
             PopSymbolId = Automa.NULL_SYMBOL_ID;
-            // Initialised with NULL_SYMBOL_ID, which has the same value, -1, as NULL_STATE_INDEX,
-            // so a fresh instance counts as not valid.
-            NextState = Automa.NULL_SYMBOL_ID;
+            // A fresh instance has no next state, so it counts as not valid.
+            NextState = Automa.NULL_STATE_INDEX;
             PathIdList = null;
         }
 

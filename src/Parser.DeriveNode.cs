@@ -24,14 +24,14 @@ namespace ParserNet
         public DeriveNode()
         {
             Children = new DeriveNodeCollection(this);
-            SymbolId = -1;
+            SymbolId = Automa.NULL_SYMBOL_ID;
         }
 
         public string SymbolName
         {
             get
             {
-                if (this.Root != null && SymbolId != -1)
+                if (this.Root != null && SymbolId != Automa.NULL_SYMBOL_ID)
                 {
                     return Root.GetSymbolName(SymbolId);
                 }

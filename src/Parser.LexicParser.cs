@@ -11,8 +11,7 @@ namespace ParserNet
     public class LexicParser : ITokenizer
     {
         /// <summary>
-        /// Token ids from the automaton start at 10 in TokenNameList. The same value 10 is also
-        /// compared against characters as '\n'.
+        /// Token ids from the automaton start at 10 in TokenNameList.
         /// </summary>
         protected const int TOKEN_BASE_INDEX = 10;
 
@@ -103,7 +102,7 @@ namespace ParserNet
                 {
                     // The candidates are recomputed on every step, so only the paths at the last
                     // consumed character count.
-                    match.SymbolId = longestMatch.SymbolId = -1;
+                    match.SymbolId = longestMatch.SymbolId = ParserNet.Automa.NULL_SYMBOL_ID;
                     for (int i = 0; i < transition.PathCount; i++)
                     {
                         SymbolPath path = transition.GetPath(i);
@@ -136,7 +135,7 @@ namespace ParserNet
                     state = transition.NextState;
                     _textReader.Read();
                     _textPosition.AbsoluteIndex++;
-                    if (c == TOKEN_BASE_INDEX)
+                    if (c == '\n')
                     {
                         _textPosition.LineColumnIndex = 0;
                         _textPosition.LineIndex++;
@@ -148,11 +147,11 @@ namespace ParserNet
                 }
                 else 
                 {
-                    if (match.SymbolId != -1)
+                    if (match.SymbolId != ParserNet.Automa.NULL_SYMBOL_ID)
                     {
                         tokenInfo.Token = GetToken(match.SymbolId, match.AltIndex);
                     }
-                    else if (longestMatch.SymbolId != -1)
+                    else if (longestMatch.SymbolId != ParserNet.Automa.NULL_SYMBOL_ID)
                     {
                         tokenInfo.Token = GetToken(longestMatch.SymbolId, longestMatch.AltIndex);
                     }

@@ -73,7 +73,7 @@ namespace ParserNet
             ParseElement curElement = new ParseElement();
 
             this._parseTextPosition = tokenizer.TextPostion;
-            _parseSymbolId = -1;
+            _parseSymbolId = Automa.NULL_SYMBOL_ID;
             _parseAltIndex = 0;
 
             OnBeginParse();
@@ -111,14 +111,14 @@ namespace ParserNet
 
                 // A cluster is resolved at the first unambiguous element, at a pop or failure, or
                 // at the final token 0.
-                if (!clusterElement || curElement.TransInfo.NextState == -1 || curElement.TokenInfo.Token == 0)
+                if (!clusterElement || curElement.TransInfo.NextState == Automa.NULL_STATE_INDEX || curElement.TokenInfo.Token == 0)
                 {
                     if (clusterCount > 0)
                     {
                         // On a pop or on reaching the accepting state, the previous element's last
                         // recursive section is the reference for the correlation instead of the
                         // current element's.
-                        if (curElement.TransInfo.NextState == -1 || curElement.TransInfo.NextState == 1)
+                        if (curElement.TransInfo.NextState == Automa.NULL_STATE_INDEX || curElement.TransInfo.NextState == 1)
                         {
                             curElement = parseElements[curElementIndex - 1];
                             curElement.Path = curElement.TransInfo.GetPath(0).GetLastRecursiveSection(0);
@@ -238,9 +238,9 @@ namespace ParserNet
 
                 // NextState -1 pops a recursion; it fails unless a pop symbol exists and the stack
                 // is not empty.
-                if (curElement.TransInfo!.NextState == -1)
+                if (curElement.TransInfo!.NextState == Automa.NULL_STATE_INDEX)
                 {
-                    if (curElement.TransInfo.PopSymbolId == -1 || pathStack.Count == 0)
+                    if (curElement.TransInfo.PopSymbolId == Automa.NULL_SYMBOL_ID || pathStack.Count == 0)
                     {
                         return false;
                     }

@@ -11,7 +11,7 @@ namespace ParserNet
         {
             if (element.Attribute("id") == null)
             {
-                return -1;
+                return Automa.NULL_SYMBOL_ID;
             }
             return int.Parse(element.Attribute("id")!.Value);
         }
