@@ -27,8 +27,8 @@ namespace ParserNet
             // 16-19 the Begin, End, Loop and Recursive flags. Example: 0x30205 gives symbol 5,
             // alternative 2, Begin and End.
             int info = reader.ReadInt32();
-            element.SymbolId = (short)(info & 0xFF);
-            element.AltIndex = (short)((info >> 8) & 0xFF);
+            element.SymbolId = info & 0xFF;
+            element.AltIndex = (info >> 8) & 0xFF;
             element.Begin = ((info >> 16) & 1) == 1;
             element.End = ((info >> 17) & 1) == 1;
             element.Loop = ((info >> 18) & 1) == 1;

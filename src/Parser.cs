@@ -285,7 +285,6 @@ namespace ParserNet
         protected virtual void OnSymbolStart() { }
         protected virtual void OnSymbolEnd() { }
 
-        // Nested Types
         private struct ParseElement
         {
             public SymbolPath? Path;

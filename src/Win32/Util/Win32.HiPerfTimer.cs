@@ -79,7 +79,7 @@ namespace Win32.Util
             get
             {
                 // Example: 3,000,000 ticks at a frequency of 10,000,000 gives 0.3 seconds.
-                return (double)Duration / (double)_frequency;
+                return (double)Duration / _frequency;
             }
         }
     }
